@@ -1,0 +1,10 @@
+namespace ConfigurationManagement.WebManager
+{
+    public enum ObjectState
+    {
+        NonExistent = 0,
+        Existent = 1,
+        Running = 2,
+        Stopped = 3,
+    }
+}
