@@ -1,6 +1,7 @@
 using System;
 using CommandLine.Text;
 using CommandLine;
+using Fenlalio.CommonLibrary.Common;
 
 namespace ConfigurationManagement.IIS.StartAppPool
 {

@@ -1,6 +1,7 @@
 using CommandLine;
 using CommandLine.Text;
 using NAntTasks;
+using Fenlalio.CommonLibrary.Common;
 using System;
 using System.Linq;
 
