@@ -53,6 +53,99 @@ namespace NAntTasks
             serverManager.CommitChanges();
         }
 
+        public static void StartWebSite(ServerManager serverManager, string name)
+        {
+            GetSite(serverManager, name, true).Start();
+            serverManager.CommitChanges();
+        }
+
+        public static void StopWebSite(ServerManager serverManager, string name)
+        {
+            GetSite(serverManager, name, true).Stop();
+            serverManager.CommitChanges();
+        }
+
+        public static void CreateAppPool(ServerManager serverManager, string name, string managedRuntimeVersion, string managedPipelineMode, string autoStart, string identityType, string processModelUserName, string processModelPassword, bool replaceExisting, TimeSpan idleTimeout, string periodicScheduledDailyRecycle, TimeSpan regularInterval)
+        {
+            ApplicationPool existing = serverManager.ApplicationPools[name];
+            if (Replaces(existing, replaceExisting, "application pool", name))
+            {
+                serverManager.ApplicationPools.Remove(existing);
+            }
+            ApplicationPool pool = serverManager.ApplicationPools.Add(name);
+            SetIfGiven(pool, "managedRuntimeVersion", managedRuntimeVersion);
+            if (!string.IsNullOrEmpty(managedPipelineMode))
+            {
+                pool.ManagedPipelineMode = (ManagedPipelineMode)Enum.Parse(typeof(ManagedPipelineMode), managedPipelineMode, true);
+            }
+            if (!string.IsNullOrEmpty(autoStart))
+            {
+                pool.AutoStart = bool.Parse(autoStart);
+            }
+            if (!string.IsNullOrEmpty(identityType))
+            {
+                pool.ProcessModel.IdentityType = (ProcessModelIdentityType)Enum.Parse(typeof(ProcessModelIdentityType), identityType, true);
+            }
+            SetIfGiven(pool.ProcessModel, "userName", processModelUserName);
+            SetIfGiven(pool.ProcessModel, "password", processModelPassword);
+            pool.ProcessModel.IdleTimeout = idleTimeout;
+            pool.Recycling.PeriodicRestart.Time = regularInterval;
+            if (!string.IsNullOrEmpty(periodicScheduledDailyRecycle))
+            {
+                foreach (string time in periodicScheduledDailyRecycle.Split(','))
+                {
+                    pool.Recycling.PeriodicRestart.Schedule.Add(TimeSpan.Parse(time.Trim()));
+                }
+            }
+            serverManager.CommitChanges();
+        }
+
+        public static void CreateWebSite(ServerManager serverManager, string name, string path, bool enableAnonymousAuthentication, bool enableBasicAuthentication, string serverAutoStart, string appPoolName, string bindings, bool replaceExisting, string enabledProtocols)
+        {
+            Site existing = GetSite(serverManager, name, false);
+            if (Replaces(existing, replaceExisting, "web site", name))
+            {
+                serverManager.Sites.Remove(existing);
+            }
+            Site site = null;
+            foreach (string binding in (string.IsNullOrEmpty(bindings) ? "http/*:80:" : bindings).Split(','))
+            {
+                string[] parts = binding.Trim().Split(new char[] { '/' }, 2);
+                if (site == null)
+                {
+                    site = serverManager.Sites.Add(name, parts[0], parts[1], path);
+                }
+                else
+                {
+                    site.Bindings.Add(parts[1], parts[0]);
+                }
+            }
+            if (!string.IsNullOrEmpty(serverAutoStart))
+            {
+                site.ServerAutoStart = bool.Parse(serverAutoStart);
+            }
+            SetIfGiven(site.Applications["/"], "applicationPool", appPoolName);
+            SetIfGiven(site.Applications["/"], "enabledProtocols", enabledProtocols);
+            SetAuthentication(serverManager, name, enableAnonymousAuthentication, enableBasicAuthentication);
+            serverManager.CommitChanges();
+        }
+
+        public static void CreateApplication(ServerManager serverManager, string websitename, string name, string parentApp, string path, bool enableAnonymousAuthentication, bool enableBasicAuthentication, string apppoolname, bool replaceExisting, string enabledProtocols)
+        {
+            Site site = GetSite(serverManager, websitename, true);
+            string applicationPath = string.IsNullOrEmpty(parentApp) ? "/" + name : string.Format("/{0}/{1}", parentApp, name);
+            Application existing = site.Applications[applicationPath];
+            if (Replaces(existing, replaceExisting, "application", applicationPath))
+            {
+                site.Applications.Remove(existing);
+            }
+            Application application = site.Applications.Add(applicationPath, path);
+            SetIfGiven(application, "applicationPool", apppoolname);
+            SetIfGiven(application, "enabledProtocols", enabledProtocols);
+            SetAuthentication(serverManager, websitename + applicationPath, enableAnonymousAuthentication, enableBasicAuthentication);
+            serverManager.CommitChanges();
+        }
+
         public static void RemoveAppPool(ServerManager serverManager, string name)
         {
             serverManager.ApplicationPools.Remove(GetApplicationPool(serverManager, name));
@@ -126,6 +219,24 @@ namespace NAntTasks
                 throw new InvalidOperationException(string.Format("The application pool '{0}' does not exist.", name));
             }
             return pool;
+        }
+
+        public static bool ExistsAppPool(ServerManager serverManager, string name)
+        {
+            return serverManager.ApplicationPools[name] != null;
+        }
+
+        public static bool ExistsApplication(ServerManager serverManager, string websitename, string name)
+        {
+            Site site = GetSite(serverManager, websitename, false);
+            return site != null && site.Applications["/" + name] != null;
+        }
+
+        private static void SetAuthentication(ServerManager serverManager, string locationPath, bool enableAnonymousAuthentication, bool enableBasicAuthentication)
+        {
+            Configuration configuration = serverManager.GetApplicationHostConfiguration();
+            configuration.GetSection("system.webServer/security/authentication/anonymousAuthentication", locationPath)["enabled"] = enableAnonymousAuthentication;
+            configuration.GetSection("system.webServer/security/authentication/basicAuthentication", locationPath)["enabled"] = enableBasicAuthentication;
         }
 
         private static bool Replaces(ConfigurationElement existing, bool replaceExisting, string kind, string name)

@@ -67,12 +67,6 @@ namespace Microsoft.Web.Administration
             set { this["autoStart"] = value; }
         }
 
-        public string ManagedRuntimeVersion
-        {
-            get { return (string)this["managedRuntimeVersion"]; }
-            set { this["managedRuntimeVersion"] = value; }
-        }
-
         public ManagedPipelineMode ManagedPipelineMode
         {
             get { return GetValue("managedPipelineMode", ManagedPipelineMode.Integrated); }
@@ -117,18 +111,6 @@ namespace Microsoft.Web.Administration
         {
             get { return GetValue("identityType", ProcessModelIdentityType.ApplicationPoolIdentity); }
             set { this["identityType"] = value; }
-        }
-
-        public string UserName
-        {
-            get { return (string)this["userName"]; }
-            set { this["userName"] = value; }
-        }
-
-        public string Password
-        {
-            get { return (string)this["password"]; }
-            set { this["password"] = value; }
         }
 
         public TimeSpan IdleTimeout

@@ -112,18 +112,6 @@ namespace Microsoft.Web.Administration
             get { return (string)this["path"]; }
             set { this["path"] = value; }
         }
-
-        public string ApplicationPoolName
-        {
-            get { return (string)this["applicationPool"]; }
-            set { this["applicationPool"] = value; }
-        }
-
-        public string EnabledProtocols
-        {
-            get { return (string)this["enabledProtocols"]; }
-            set { this["enabledProtocols"] = value; }
-        }
     }
 
     public class BindingCollection : ConfigurationElementCollectionBase<Binding>
