@@ -20,7 +20,7 @@ namespace ConfigurationManagement.IIS.Tests
         <application path=""/A1"" applicationPool=""P1""><virtualDirectory path=""/"" physicalPath=""/srv/a1"" /></application>
         <bindings><binding protocol=""http"" bindingInformation=""*:80:"" /></bindings>
       </site>
-      <site name=""F1"" id=""2"" state=""Started"">
+      <site name=""F1"" id=""2"" state=""Stopped"">
         <application path=""/"" applicationPool=""P1""><virtualDirectory path=""/"" physicalPath=""/srv/ftp"" /></application>
         <bindings><binding protocol=""ftp"" bindingInformation=""*:21:"" /></bindings>
       </site>
@@ -40,7 +40,7 @@ namespace ConfigurationManagement.IIS.Tests
 
         public static string Bin
         {
-            get { return AppDomain.CurrentDomain.BaseDirectory; }
+            get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar; }
         }
 
         public XDocument Config

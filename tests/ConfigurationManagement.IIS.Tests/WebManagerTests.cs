@@ -173,7 +173,6 @@ namespace ConfigurationManagement.IIS.Tests
         public void GetStatusReportsWhatIsThere()
         {
             _client.StopApplicationPool("P2");
-            _client.StopWebSite("F1");
             ProcessStartInfo start = new ProcessStartInfo("service", "--status-all");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
