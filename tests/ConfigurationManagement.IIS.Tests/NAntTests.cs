@@ -20,6 +20,7 @@ namespace ConfigurationManagement.IIS.Tests
             string service = string.Format("svcurl=\"{0}\" hostpassword=\"secret\"", _service.Url);
             Assert.Equal(0, RunBuild(@"
   <apppoolcreate {0} name=""P3"" recyclingregularinterval=""12:00:00"" />
+  <apppoolcreate {0} name=""P4"" idletimeout=""15"" />
   <websitecreate {0} name=""S2"" path=""/srv/s2"" apppoolname=""P3"" />
   <appcreate {0} websitename=""S2"" name=""A2"" path=""/srv/a2"" />
   <ftpsitecreate {0} name=""F2"" port=""2121"" path=""/srv/f2"" />
@@ -29,6 +30,7 @@ namespace ConfigurationManagement.IIS.Tests
   <websitestart {0} name=""F1"" />", service));
             Assert.Equal("Stopped Started", State("add", "P1") + " " + State("add", "P2"));
             Assert.Equal("Stopped Started", State("site", "S1") + " " + State("site", "F1"));
+            Assert.Equal("00:15:00", (string)_service.Find("add", "P4").Element("processModel").Attribute("idleTimeout"));
             Assert.Equal("P3", (string)_service.Find("site", "S2").Element("application").Attribute("applicationPool"));
             Assert.Equal("/A2", (string)_service.Find("site", "S2").Elements("application").Last().Attribute("path"));
             Assert.Equal("*:2121:", (string)_service.Find("site", "F2").Descendants("binding").Single().Attribute("bindingInformation"));
@@ -50,14 +52,17 @@ namespace ConfigurationManagement.IIS.Tests
             Assert.Equal(0, RunBuild(@"
   <apppoolstart executable=""{0}StartAppPool.exe"" hostpassword=""secret"" name=""P2"" />
   <apppoolstop executable=""{0}StopAppPool.exe"" hostpassword=""secret"" name=""P1"" />
-  <ftpsitecreate executable=""{0}CreateFTPSite.exe"" hostpassword=""secret"" name=""F2"" port=""2121"" path=""/srv/f2"" apppoolname=""P1"" />
+  <ftpsitecreate executable=""{0}CreateFTPSite.exe"" hostpassword=""secret"" name=""F 2"" port=""2121"" path=""/srv/f 2"" apppoolname=""P1"" />
   <appremove executable=""{0}RemoveApplication.exe"" hostpassword=""secret"" websitename=""S1"" name=""A1"" />
   <websiteremove executable=""{0}RemoveWebSite.exe"" hostpassword=""secret"" name=""S1"" />
   <ftpsiteremove executable=""{0}RemoveFTPSite.exe"" hostpassword=""secret"" name=""F1"" />", Kit.Bin));
             Assert.Equal("Stopped Started", State("add", "P1") + " " + State("add", "P2"));
-            Assert.Equal(new[] { "F2" }, _service.Config.Descendants("site").Select(site => (string)site.Attribute("name")));
+            Assert.Equal("/srv/f 2", (string)_service.Config.Descendants("site").Single().Descendants("virtualDirectory").Single().Attribute("physicalPath"));
 
-            Assert.Equal(0, RunBuild(@"<apppoolremove executable=""{0}RemoveAppPool.exe"" hostpassword=""secret"" name=""P2"" />", Kit.Bin));
+            Assert.Equal(0, RunBuild(@"
+  <ftpsiteremove executable=""{0}RemoveFTPSite.exe"" hostpassword=""secret"" name=""F 2"" />
+  <apppoolremove executable=""{0}RemoveAppPool.exe"" hostpassword=""secret"" name=""P2"" />", Kit.Bin));
+            Assert.Empty(_service.Config.Descendants("site"));
             Assert.Null(_service.Find("add", "P2"));
         }
 

@@ -60,7 +60,7 @@ namespace NAntTasks
                 processor.WaitForExit();
 
                 Log(Level.Info, output);
-                if (processor.ExitCode > 0)
+                if (processor.ExitCode != 0)
                 {
                     throw new BuildException("Error invoking " + this.Executable);
                 }

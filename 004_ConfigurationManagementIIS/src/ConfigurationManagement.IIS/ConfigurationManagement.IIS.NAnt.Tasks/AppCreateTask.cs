@@ -49,17 +49,17 @@ namespace NAntTasks
                 if (!String.IsNullOrEmpty(Host))
                     b.Append(string.Format(" --host {0} ", Host));
                 if (!String.IsNullOrEmpty(AppName))
-                    b.Append(string.Format(" --name {0} ", AppName));
+                    b.Append(string.Format(" --name \"{0}\" ", AppName));
                 if (!String.IsNullOrEmpty(parentApp))
-                    b.Append(string.Format(" --parentApp {0} ", parentApp));
+                    b.Append(string.Format(" --parentApp \"{0}\" ", parentApp));
                 if (!String.IsNullOrEmpty(WebsiteName))
-                    b.Append(string.Format(" --websitename {0} ", WebsiteName));
+                    b.Append(string.Format(" --websitename \"{0}\" ", WebsiteName));
                 if (!String.IsNullOrEmpty(Path))
-                    b.Append(string.Format(" --path {0} ", Path));
+                    b.Append(string.Format(" --path \"{0}\" ", Path));
                 b.Append(string.Format(" --enableanonymousauthentication {0} ", EnableAnonymousAuthentication));
                 b.Append(string.Format(" --enablebasicauthentication {0} ", EnableBasicAuthentication));
                 if (!String.IsNullOrEmpty(AppPoolName))
-                    b.Append(string.Format(" --apppoolname {0} ", AppPoolName));
+                    b.Append(string.Format(" --apppoolname \"{0}\" ", AppPoolName));
                 if (!String.IsNullOrEmpty(HostUsername))
                     b.Append(string.Format(" --hostusername {0} ", HostUsername));
                 if (!String.IsNullOrEmpty(HostPassword))
@@ -81,7 +81,7 @@ namespace NAntTasks
 
                 this.Log(Level.Info, outputString);
 
-                if (p.ExitCode > 0)
+                if (p.ExitCode != 0)
                 {
                     throw new BuildException("Error invoking " + Executable);
                 }

@@ -45,12 +45,14 @@ namespace NAntTasks
 
         protected override void ExecuteTask()
         {
+            var isIdleTimeoutConverted = -1;
+            var convert3 = int.TryParse(idletimeout, out isIdleTimeoutConverted);
             if (!string.IsNullOrEmpty(ManagerServiceUrl))
             {
                 using (var client = new ManagementClient(Settings.BINDING, new EndpointAddress(ManagerServiceUrl)))
                 {
-                    var time = RecyclingRegularInterval.Split(':');
-                    client.CreateApplicationPool(AppPoolName, ManagedRuntimeVersion, ManagedPipelineMode, AutoStart, IdentityType, ProcessModelUsername, ProcessModelPassword, ReplaceExisting, TimeSpan.Zero, RecyclingSpecificTimes, new TimeSpan(int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2])));
+                    var time = (RecyclingRegularInterval ?? "0:0:0").Split(':');
+                    client.CreateApplicationPool(AppPoolName, ManagedRuntimeVersion, ManagedPipelineMode, AutoStart, IdentityType, ProcessModelUsername, ProcessModelPassword, ReplaceExisting, convert3 && isIdleTimeoutConverted >= 0 ? TimeSpan.FromMinutes(isIdleTimeoutConverted) : TimeSpan.Zero, RecyclingSpecificTimes, new TimeSpan(int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2])));
                 }
             }
             else
@@ -58,12 +60,10 @@ namespace NAntTasks
                 Process p = new Process();
                 p.StartInfo = new ProcessStartInfo(Executable);
                 StringBuilder b = new StringBuilder();
-                var isIdleTimeoutConverted = -1;
-               var convert3 = int.TryParse(idletimeout, out isIdleTimeoutConverted);
                 if (!String.IsNullOrEmpty(Host))
                     b.Append(string.Format(" --host {0} ", Host));
                 if (!String.IsNullOrEmpty(AppPoolName))
-                    b.Append(string.Format(" --name {0} ", AppPoolName));
+                    b.Append(string.Format(" --name \"{0}\" ", AppPoolName));
                 if (!String.IsNullOrEmpty(ManagedRuntimeVersion))
                     b.Append(string.Format(" --managedruntimeversion {0} ", ManagedRuntimeVersion));
                 if (!String.IsNullOrEmpty(ManagedPipelineMode))
@@ -103,7 +103,7 @@ namespace NAntTasks
 
                 this.Log(Level.Info, outputString);
 
-                if (p.ExitCode > 0)
+                if (p.ExitCode != 0)
                 {
                     throw new BuildException("Error invoking " + Executable);
                 }

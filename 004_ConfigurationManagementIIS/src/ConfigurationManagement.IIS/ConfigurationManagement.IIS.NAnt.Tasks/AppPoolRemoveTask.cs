@@ -32,7 +32,7 @@ namespace NAntTasks
                 if (!String.IsNullOrEmpty(Host))
                     b.Append(string.Format(" --host {0} ", Host));
                 if (!String.IsNullOrEmpty(AppPoolName))
-                    b.Append(string.Format(" --name {0} ", AppPoolName));
+                    b.Append(string.Format(" --name \"{0}\" ", AppPoolName));
                 if (!String.IsNullOrEmpty(HostUsername))
                     b.Append(string.Format(" --hostusername {0} ", HostUsername));
                 if (!String.IsNullOrEmpty(HostPassword))
@@ -51,7 +51,7 @@ namespace NAntTasks
 
                 this.Log(Level.Info, outputString);
 
-                if (p.ExitCode > 0)
+                if (p.ExitCode != 0)
                 {
                     throw new BuildException("Error invoking " + Executable);
                 }

@@ -56,15 +56,15 @@ namespace ClassLibrary1
                 if (!String.IsNullOrEmpty(Host))
                     b.Append(string.Format(" --host {0} ", Host));
                 if (!String.IsNullOrEmpty(FTPSiteName))
-                    b.Append(string.Format(" --name {0} ", FTPSiteName));
+                    b.Append(string.Format(" --name \"{0}\" ", FTPSiteName));
                 if (!String.IsNullOrEmpty(FTPSiteName))
                     b.Append(string.Format(" --port {0} ", Port));
                 b.Append(string.Format(" --anonymousAuthentication {0} ", EnableAnonymousAuthentication));
                 b.Append(string.Format(" --basicAuthentication {0} ", EnableBasicAuthentication));
                 if (!String.IsNullOrEmpty(Path))
-                    b.Append(string.Format(" --path {0} ", Path));
+                    b.Append(string.Format(" --path \"{0}\" ", Path));
                 if (!String.IsNullOrEmpty(AppPoolName))
-                    b.Append(string.Format(" --apppoolname {0} ", AppPoolName));
+                    b.Append(string.Format(" --apppoolname \"{0}\" ", AppPoolName));
                 if (!String.IsNullOrEmpty(AccessType))
                     b.Append(string.Format(" --accessType {0} ", AccessType));
                 if (!String.IsNullOrEmpty(Users))
@@ -98,7 +98,7 @@ namespace ClassLibrary1
 
                 this.Log(Level.Info, outputString);
 
-                if (p.ExitCode > 0)
+                if (p.ExitCode != 0)
                 {
                     throw new BuildException("Error invoking " + Executable);
                 }

@@ -47,15 +47,15 @@ namespace NAntTasks
                 if (!String.IsNullOrEmpty(Host))
                     b.Append(string.Format(" --host {0} ", Host));
                 if (!String.IsNullOrEmpty(WebSiteName))
-                    b.Append(string.Format(" --name {0} ", WebSiteName));
+                    b.Append(string.Format(" --name \"{0}\" ", WebSiteName));
                 if (!String.IsNullOrEmpty(Path))
-                    b.Append(string.Format(" --path {0} ", Path));
+                    b.Append(string.Format(" --path \"{0}\" ", Path));
                 b.Append(string.Format(" --enableanonymousauthentication {0} ", EnableAnonymousAuthentication));
                 b.Append(string.Format(" --enablebasicauthentication {0} ", EnableBasicAuthentication));
                 if (!String.IsNullOrEmpty(ServerAutoStart))
                     b.Append(string.Format(" --serverautostart {0} ", ServerAutoStart));
                 if (!String.IsNullOrEmpty(AppPoolName))
-                    b.Append(string.Format(" --apppoolname {0} ",AppPoolName));
+                    b.Append(string.Format(" --apppoolname \"{0}\" ",AppPoolName));
                 if (!String.IsNullOrEmpty(Bindings))
                     b.Append(string.Format(" --bindings {0} ", Bindings));
                 if (!String.IsNullOrEmpty(HostUsername))
@@ -81,7 +81,7 @@ namespace NAntTasks
 
                 this.Log(Level.Info, outputString);
 
-                if (p.ExitCode > 0)
+                if (p.ExitCode != 0)
                 {
                     throw new BuildException("Error invoking " + Executable);
                 }

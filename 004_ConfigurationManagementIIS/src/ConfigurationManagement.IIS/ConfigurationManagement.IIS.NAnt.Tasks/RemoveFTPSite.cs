@@ -33,7 +33,7 @@ namespace NAntTasks
                 if (!String.IsNullOrEmpty(Host))
                     b.Append(string.Format(" --host {0} ", Host));
                 if (!String.IsNullOrEmpty(FTPSiteName))
-                    b.Append(string.Format(" --name {0} ", FTPSiteName));
+                    b.Append(string.Format(" --name \"{0}\" ", FTPSiteName));
                 if (!String.IsNullOrEmpty(HostUsername))
                     b.Append(string.Format(" --hostusername {0} ", HostUsername));
                 if (!String.IsNullOrEmpty(HostPassword))
@@ -52,7 +52,7 @@ namespace NAntTasks
 
                 this.Log(Level.Info, outputString);
 
-                if (p.ExitCode > 0)
+                if (p.ExitCode != 0)
                 {
                     throw new BuildException("Error invoking " + Executable);
                 }
