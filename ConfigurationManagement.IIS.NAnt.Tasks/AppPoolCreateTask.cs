@@ -45,14 +45,14 @@ namespace NAntTasks
 
         protected override void ExecuteTask()
         {
-            var isIdleTimeoutConverted = -1;
-            var convert3 = int.TryParse(idletimeout, out isIdleTimeoutConverted);
+            var idleTimeoutMinutes = -1;
+            var isIdleTimeoutConverted = int.TryParse(idletimeout, out idleTimeoutMinutes);
             if (!string.IsNullOrEmpty(ManagerServiceUrl))
             {
                 using (var client = new ManagementClient(Settings.BINDING, new EndpointAddress(ManagerServiceUrl)))
                 {
                     var time = (RecyclingRegularInterval ?? "0:0:0").Split(':');
-                    client.CreateApplicationPool(AppPoolName, ManagedRuntimeVersion, ManagedPipelineMode, AutoStart, IdentityType, ProcessModelUsername, ProcessModelPassword, ReplaceExisting, convert3 && isIdleTimeoutConverted >= 0 ? TimeSpan.FromMinutes(isIdleTimeoutConverted) : TimeSpan.Zero, RecyclingSpecificTimes, new TimeSpan(int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2])));
+                    client.CreateApplicationPool(AppPoolName, ManagedRuntimeVersion, ManagedPipelineMode, AutoStart, IdentityType, ProcessModelUsername, ProcessModelPassword, ReplaceExisting, isIdleTimeoutConverted && idleTimeoutMinutes >= 0 ? TimeSpan.FromMinutes(idleTimeoutMinutes) : TimeSpan.Zero, RecyclingSpecificTimes, new TimeSpan(int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2])));
                 }
             }
             else
@@ -69,8 +69,8 @@ namespace NAntTasks
                 if (!String.IsNullOrEmpty(ManagedPipelineMode))
                     b.Append(string.Format(" --managedpipelinemode {0} ", ManagedPipelineMode));
                 if (!String.IsNullOrEmpty(idletimeout))
-                    if (convert3 && isIdleTimeoutConverted >= 0)
-                        b.Append(string.Format(" --idletimeout {0} ", isIdleTimeoutConverted));
+                    if (isIdleTimeoutConverted && idleTimeoutMinutes >= 0)
+                        b.Append(string.Format(" --idletimeout {0} ", idleTimeoutMinutes));
                 if (!String.IsNullOrEmpty(AutoStart))
                     b.Append(string.Format(" --autostart {0} ", AutoStart));
                 if (!String.IsNullOrEmpty(IdentityType))

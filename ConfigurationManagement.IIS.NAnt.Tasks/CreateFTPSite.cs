@@ -7,7 +7,7 @@ using NAnt.Core.Attributes;
 using ConfigurationManagement.IIS.NAnt.Tasks;
 using Fenlalio.Practices.ConfigurationManagement.ManagementService;
 
-namespace ClassLibrary1
+namespace NAntTasks
 {
     [TaskName("ftpsitecreate")]
     public class CreateFTPSite : AuthenticatedIISCreationTask
