@@ -18,14 +18,14 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.StartAppPool(WebManagerCache.ServiceManager, name);
+                CheckServerManager();
+                MWAMethods.StartAppPool(WebManagerCache.ServerManager, name);
             }
         }
 
-        private void CheckServiceManager()
+        private void CheckServerManager()
         {
-            if (WebManagerCache.ServiceManager == null)
+            if (WebManagerCache.ServerManager == null)
             {
                 SetUp();
             }
@@ -35,8 +35,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.StartWebSite(WebManagerCache.ServiceManager, name);
+                CheckServerManager();
+                MWAMethods.StartWebSite(WebManagerCache.ServerManager, name);
             }
         }
 
@@ -44,8 +44,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.StopAppPool(WebManagerCache.ServiceManager, name);
+                CheckServerManager();
+                MWAMethods.StopAppPool(WebManagerCache.ServerManager, name);
             }
         }
 
@@ -53,8 +53,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.StopWebSite(WebManagerCache.ServiceManager, name);
+                CheckServerManager();
+                MWAMethods.StopWebSite(WebManagerCache.ServerManager, name);
             }
         }
 
@@ -62,8 +62,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.CreateAppPool(WebManagerCache.ServiceManager, name, managedruntimeversion, managedpipelinemode, autostart, identitytype, processmodelusername, processmodelpassword, replaceExisting, idletimeout, periodicScheduledDailyRecycle, regularInterval);
+                CheckServerManager();
+                MWAMethods.CreateAppPool(WebManagerCache.ServerManager, name, managedruntimeversion, managedpipelinemode, autostart, identitytype, processmodelusername, processmodelpassword, replaceExisting, idletimeout, periodicScheduledDailyRecycle, regularInterval);
             }
         }
 
@@ -71,8 +71,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.CreateApplication(WebManagerCache.ServiceManager, websitename, name, parentApp, path, enableanonymousauthentication, enablebasicauthentication, apppoolname, replaceExisting, enabledProtocols);
+                CheckServerManager();
+                MWAMethods.CreateApplication(WebManagerCache.ServerManager, websitename, name, parentApp, path, enableanonymousauthentication, enablebasicauthentication, apppoolname, replaceExisting, enabledProtocols);
             }
         }
 
@@ -80,8 +80,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.RemoveAppPool(WebManagerCache.ServiceManager, name);
+                CheckServerManager();
+                MWAMethods.RemoveAppPool(WebManagerCache.ServerManager, name);
             }
         }
 
@@ -89,8 +89,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.RemoveApplication(WebManagerCache.ServiceManager, websitename, name);
+                CheckServerManager();
+                MWAMethods.RemoveApplication(WebManagerCache.ServerManager, websitename, name);
             }
         }
 
@@ -98,8 +98,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.RemoveWebSite(WebManagerCache.ServiceManager, name);
+                CheckServerManager();
+                MWAMethods.RemoveWebSite(WebManagerCache.ServerManager, name);
             }
         }
 
@@ -107,8 +107,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.RemoveFTPSite(WebManagerCache.ServiceManager, name);
+                CheckServerManager();
+                MWAMethods.RemoveFTPSite(WebManagerCache.ServerManager, name);
             }
         }
 
@@ -116,8 +116,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.CreateWebSite(WebManagerCache.ServiceManager, name, path, enableanonymousauthentication, enablebasicauthentication, serverautostart, apppoolname, bindings, replaceExisting, enabledprotocols);
+                CheckServerManager();
+                MWAMethods.CreateWebSite(WebManagerCache.ServerManager, name, path, enableanonymousauthentication, enablebasicauthentication, serverautostart, apppoolname, bindings, replaceExisting, enabledprotocols);
             }
         }
 
@@ -125,8 +125,8 @@ namespace ConfigurationManagement.WebManager
         {
             lock (_changingOperationsLockObject)
             {
-                CheckServiceManager();
-                MWAMethods.CreateFTPSite(WebManagerCache.ServiceManager, name, port, enableAnonymousAuthentication, enableBasicAuthentication, path, appPoolName, accessType, users, permissions, sslControlChannelPolicy, sslDataChannelPolicy, replaceExisting);
+                CheckServerManager();
+                MWAMethods.CreateFTPSite(WebManagerCache.ServerManager, name, port, enableAnonymousAuthentication, enableBasicAuthentication, path, appPoolName, accessType, users, permissions, sslControlChannelPolicy, sslDataChannelPolicy, replaceExisting);
             }
         }
 
@@ -154,7 +154,7 @@ namespace ConfigurationManagement.WebManager
 
         public StatusResult GetStatus(List<string> appPools, List<string> webSites, List<ApplicationName> apps, List<string> winServices)
         {
-            CheckServiceManager();
+            CheckServerManager();
             StatusResult result = new StatusResult();
             CheckApplicationPools(appPools, result);
             CheckWebSites(webSites, result);
@@ -232,7 +232,7 @@ namespace ConfigurationManagement.WebManager
                     status = new ApplicationStatus();
                     status.AppName = app;
 
-                    if (MWAMethods.ExistsApplication(WebManagerCache.ServiceManager, app.WebSiteName, app.Name))
+                    if (MWAMethods.ExistsApplication(WebManagerCache.ServerManager, app.WebSiteName, app.Name))
                     {
                         status.State = ObjectState.Existent;
                     }
@@ -258,7 +258,7 @@ namespace ConfigurationManagement.WebManager
                 {
                     status = new ObjectStatus();
                     status.Name = site_name;
-                    site = MWAMethods.GetSite(WebManagerCache.ServiceManager, site_name, false);
+                    site = MWAMethods.GetSite(WebManagerCache.ServerManager, site_name, false);
 
                     if (site != null)
                     {
@@ -294,9 +294,9 @@ namespace ConfigurationManagement.WebManager
                     status = new ObjectStatus();
                     status.Name = pool_name;
 
-                    if (MWAMethods.ExistsAppPool(WebManagerCache.ServiceManager, pool_name))
+                    if (MWAMethods.ExistsAppPool(WebManagerCache.ServerManager, pool_name))
                     {
-                        pool = MWAMethods.GetApplicationPool(WebManagerCache.ServiceManager, pool_name);
+                        pool = MWAMethods.GetApplicationPool(WebManagerCache.ServerManager, pool_name);
 
                         if (pool.State == Microsoft.Web.Administration.ObjectState.Started)
                         {
@@ -319,15 +319,15 @@ namespace ConfigurationManagement.WebManager
 
         public void SetUp()
         {
-            WebManagerCache.ServiceManager = new ServerManager();
+            WebManagerCache.ServerManager = new ServerManager();
         }
 
         public void TearDown()
         {
-            if (WebManagerCache.ServiceManager != null)
+            if (WebManagerCache.ServerManager != null)
             {
-                WebManagerCache.ServiceManager.Dispose();
-                WebManagerCache.ServiceManager = null;
+                WebManagerCache.ServerManager.Dispose();
+                WebManagerCache.ServerManager = null;
             }
         }
     }

@@ -3,12 +3,12 @@ namespace ConfigurationManagement.WebManager
 {
     public static class WebManagerCache
     {
-        private static ServerManager _svcMan;
+        private static ServerManager _serverManager;
 
-        public static ServerManager ServiceManager
+        public static ServerManager ServerManager
         {
-            get { return WebManagerCache._svcMan; }
-            set { WebManagerCache._svcMan = value; }
+            get { return WebManagerCache._serverManager; }
+            set { WebManagerCache._serverManager = value; }
         }
     }
 }
