@@ -1,10 +1,7 @@
 using NAntTasks;
 using System;
-using System.IO;
-using System.ServiceProcess;
 using CommandLine;
 using CommandLine.Text;
-using Microsoft.Win32;
 
 namespace CreateFTPSite
 {
